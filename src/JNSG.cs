@@ -1,0 +1,14 @@
+using System.Drawing;
+
+namespace Janus.Windows.FilterEditor
+{
+    /// <summary>
+    /// The images of the add and remove buttons. The art is missing, so both are blank
+    /// placeholders.
+    /// </summary>
+    internal static class JNSG
+    {
+        internal static readonly Image AddConditionImage = new Bitmap(16, 16);
+        internal static readonly Image RemoveConditionImage = new Bitmap(16, 16);
+    }
+}
