@@ -1182,6 +1182,8 @@ namespace Janus.Windows.FilterEditor
                     tl.ColumnStyles[0].Width = w;
                     UIButton lo = (UIButton)tl.GetControlFromPosition(0, 0);                    
                     lo.Text = s;
+                    // Refresh2 replaces the operator menu, so each button is pointed at the current one.
+                    lo.DropDownContextMenu = this.OperatorMenu;
                     this.RowStyles[i].Height = fc.Height + 3;
                     lo.Height = RowHeight - 9;
                     top += fc.Height + 3;
