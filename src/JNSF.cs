@@ -724,13 +724,12 @@ namespace Janus.Windows.FilterEditor
         {
             if (conditionContainers != null)
             {
-                SetFieldMenu();
                 foreach (JNSF fc in conditionContainers.Values)
                 {
                     fc.DisposeCriteriaMenu();
                 }
             }
-            else if (this.fieldMenu != null)
+            if (this.fieldMenu != null)
             {
                 this.fieldMenu.CommandClick -= OperatorMenu_CommandClick;
                 this.fieldMenu.Dispose();
@@ -1081,15 +1080,14 @@ namespace Janus.Windows.FilterEditor
             int B = this.ClientRectangle.Right - 1;
             int C = this.ClientRectangle.Top;
             int D = this.ClientRectangle.Bottom - 1;
-            // A rounded rectangle with a 5-pixel corner radius traced clockwise from the top edge;
-            // the right and bottom-left corners use 45-degree arcs and CloseFigure joins the gaps.
+            // A rounded rectangle with a 5-pixel corner radius traced clockwise from the top edge.
             GraphicsPath gp = new GraphicsPath();
             gp.AddLine(A + cr, C, B - cr, C);
-            gp.AddArc(B - (cr * 2), C, cr * 2, cr * 2, -90, 45);
+            gp.AddArc(B - (cr * 2), C, cr * 2, cr * 2, -90, 90);
             gp.AddLine(B, C + cr, B, D - cr);
             gp.AddArc(B - (cr * 2), D - (cr * 2), cr * 2, cr * 2, 0, 90);
             gp.AddLine(B - cr, D, A + cr, D);
-            gp.AddArc(A, D - (cr * 2), cr * 2, cr * 2, 90, 45);
+            gp.AddArc(A, D - (cr * 2), cr * 2, cr * 2, 90, 90);
             gp.AddLine(A, D - cr, A, C + cr);
             gp.AddArc(A, C, cr * 2, cr * 2, 180, 90);
             gp.CloseFigure();
@@ -1105,6 +1103,7 @@ namespace Janus.Windows.FilterEditor
             g.SmoothingMode = oldSmoothing;
             gp.Dispose();
             pe.Dispose();
+            br.Dispose();
         }
 
         /// <summary>
@@ -1302,8 +1301,11 @@ namespace Janus.Windows.FilterEditor
         protected override void Dispose(bool disposing)
         {
             if (disposing)
+            {
                 if (components != null)
                     components.Dispose();
+                owner.FilterEditor.FieldMenu.CommandClick -= new CommandEventHandler(FieldMenu_CommandClick);
+            }
             base.Dispose(disposing);
         }
 
