@@ -15,7 +15,7 @@ namespace Janus.Windows.FilterEditor
     /// </summary>
     public class FilterEditor : Panel, IJanusConditionPanel
     {
-        private JNSF rootPanel;
+        private ConditionPanel rootPanel;
         private IJanusField[] fields = new IJanusField[0];
         private BuiltInTextList builtInTextList = new BuiltInTextList();
         private UICommandManager commandManager = new UICommandManager();
@@ -104,7 +104,7 @@ namespace Janus.Windows.FilterEditor
                     this.rootPanel.DisposeCriteriaMenu();
                     this.rootPanel.Dispose();
                 }
-                this.rootPanel = new JNSF(this, value, this.ClientSize.Width);
+                this.rootPanel = new ConditionPanel(this, value, this.ClientSize.Width);
                 this.rootPanel.Dock = DockStyle.Top;
                 this.rootPanel.MinimumSizeChanged += new EventHandler(this.RootPanel_MinimumSizeChanged);
                 this.Controls.Add(this.rootPanel);
@@ -170,7 +170,7 @@ namespace Janus.Windows.FilterEditor
         /// <summary>
         /// Only the root panel reports to the editor; removing it empties the filter.
         /// </summary>
-        void IJanusConditionPanel.OnChildConditionRemoved(JNSF fContainer)
+        void IJanusConditionPanel.OnChildConditionRemoved(ConditionPanel fContainer)
         {
             this.FilterCondition = null;
             ((IJanusConditionPanel)this).OnConditionChanged();

@@ -15,7 +15,7 @@ namespace Janus.Windows.FilterEditor
         IJanusCondition FilterCondition { get; }
         VisualStyleManager VisualStyleManager { get; }
         void OnChildConditionAdded(IJanusCondition condition);
-        void OnChildConditionRemoved(JNSF fContainer);
+        void OnChildConditionRemoved(ConditionPanel fContainer);
         void OnConditionChanged();
         void InvalidateConditions();
     }

@@ -53,9 +53,9 @@ namespace FilterEditorTests
                 Application.DoEvents();
         }
 
-        JNSF Root
+        ConditionPanel Root
         {
-            get { return editor.Controls.OfType<JNSF>().Single(); }
+            get { return editor.Controls.OfType<ConditionPanel>().Single(); }
         }
 
         IJanusCondition Condition
@@ -68,19 +68,19 @@ namespace FilterEditorTests
             return editor.BuiltInTextList[text];
         }
 
-        static UIButton FieldButton(JNSF panel) { return (UIButton)panel.GetControlFromPosition(1, 0); }
-        static UIButton ComparisonButton(JNSF panel) { return (UIButton)panel.GetControlFromPosition(2, 0); }
-        static UIButton AddButton(JNSF panel) { return (UIButton)panel.GetControlFromPosition(5, 0); }
-        static UIButton RemoveButton(JNSF panel) { return (UIButton)panel.GetControlFromPosition(6, 0); }
+        static UIButton FieldButton(ConditionPanel panel) { return (UIButton)panel.GetControlFromPosition(1, 0); }
+        static UIButton ComparisonButton(ConditionPanel panel) { return (UIButton)panel.GetControlFromPosition(2, 0); }
+        static UIButton AddButton(ConditionPanel panel) { return (UIButton)panel.GetControlFromPosition(5, 0); }
+        static UIButton RemoveButton(ConditionPanel panel) { return (UIButton)panel.GetControlFromPosition(6, 0); }
 
-        static UIButton OperatorButton(JNSF panel, int row)
+        static UIButton OperatorButton(ConditionPanel panel, int row)
         {
             return (UIButton)((TableLayoutPanel)panel.GetControlFromPosition(0, row)).GetControlFromPosition(0, 0);
         }
 
-        static JNSF Child(JNSF panel, int row)
+        static ConditionPanel Child(ConditionPanel panel, int row)
         {
-            return (JNSF)((TableLayoutPanel)panel.GetControlFromPosition(0, row)).GetControlFromPosition(1, 0);
+            return (ConditionPanel)((TableLayoutPanel)panel.GetControlFromPosition(0, row)).GetControlFromPosition(1, 0);
         }
 
         static string[] MenuTexts(UIButton button)
@@ -123,8 +123,8 @@ namespace FilterEditorTests
         public void RightClickMenuAddsAndDeletes()
         {
             MethodInfo onMouseUp = typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance);
-            FieldInfo buttonMenu = typeof(JNSF).GetField("buttonMenu", BindingFlags.NonPublic | BindingFlags.Instance);
-            Action<JNSF, string> rightClickPick = (panel, text) =>
+            FieldInfo buttonMenu = typeof(ConditionPanel).GetField("buttonMenu", BindingFlags.NonPublic | BindingFlags.Instance);
+            Action<ConditionPanel, string> rightClickPick = (panel, text) =>
             {
                 onMouseUp.Invoke(panel, new object[] { new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0) });
                 ToolStripDropDown menu = (ToolStripDropDown)buttonMenu.GetValue(panel);
@@ -245,7 +245,7 @@ namespace FilterEditorTests
             Pump();
             AddButton(Root).PerformClick();
             Pump();
-            JNSF child = Child(Root, 1);
+            ConditionPanel child = Child(Root, 1);
             AddButton(child).PerformClick();
             Pump();
             IJanusCondition sub = Condition.Conditions.Cast<IJanusCondition>().Single();
@@ -270,7 +270,7 @@ namespace FilterEditorTests
                 AddButton(Root).PerformClick();
                 Pump();
             }
-            JNSF third = Child(Root, 3);
+            ConditionPanel third = Child(Root, 3);
             AddButton(third).PerformClick();
             Pump();
             RemoveButton(Child(Root, 2)).PerformClick();
@@ -310,13 +310,13 @@ namespace FilterEditorTests
 
             Assert.Equal("Name", FieldButton(Root).Text);
             Assert.Equal("x", Box(Root.CompareToControl1).Text);
-            JNSF childPanel = Child(Root, 1);
+            ConditionPanel childPanel = Child(Root, 1);
             Assert.Same(child, childPanel.FilterCondition);
             Assert.Equal(T(BuiltInText.XorNot), OperatorButton(Root, 1).Text);
             Assert.Equal(T(BuiltInText.Between), ComparisonButton(childPanel).Text);
             Assert.Equal("1", Box(childPanel.CompareToControl1).Text);
             Assert.Equal("5", Box(childPanel.CompareToControl2).Text);
-            JNSF grandchildPanel = Child(childPanel, 1);
+            ConditionPanel grandchildPanel = Child(childPanel, 1);
             Assert.Same(grandchild, grandchildPanel.FilterCondition);
             Assert.Equal("1, 2", Box(grandchildPanel.CompareToControl1).Text);
             Assert.Equal(5, child.Value2);
@@ -331,7 +331,7 @@ namespace FilterEditorTests
             Pick(ComparisonButton(Root), T(BuiltInText.Between));
             AddButton(Root).PerformClick();
             Pump();
-            JNSF child = Child(Root, 1);
+            ConditionPanel child = Child(Root, 1);
             Assert.True(Root.MinimumSize.Width > editor.ClientSize.Width);
             Assert.Equal(Root.MinimumSize, editor.AutoScrollMinSize);
             Assert.Equal(editor.RowHeight + child.Height + 3, Root.Height);

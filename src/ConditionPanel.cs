@@ -17,7 +17,7 @@ using Janus.Windows.Common;
 namespace Janus.Windows.FilterEditor
 {
 	[ToolboxItem(false)]
-	internal class JNSF : TableLayoutPanel, IJanusConditionPanel
+	internal class ConditionPanel : TableLayoutPanel, IJanusConditionPanel
     {
         private IJanusConditionPanel owner;
         private UIButton btnField;
@@ -64,7 +64,7 @@ namespace Janus.Windows.FilterEditor
             owner.InvalidateConditions();
         }
 
-        void IJanusConditionPanel.OnChildConditionRemoved(JNSF fContainer)
+        void IJanusConditionPanel.OnChildConditionRemoved(ConditionPanel fContainer)
         {
             if (conditionContainers != null && conditionContainers.ContainsValue(fContainer))
             {
@@ -193,7 +193,7 @@ namespace Janus.Windows.FilterEditor
         /// when the filter is empty; otherwise the field, comparison, add and remove buttons are
         /// built, followed by one nested panel per sub-condition.
         /// </summary>
-        internal JNSF(IJanusConditionPanel owner, IJanusCondition condition, int width)
+        internal ConditionPanel(IJanusConditionPanel owner, IJanusCondition condition, int width)
             :base()
         {
         	// These styles give double-buffered, fully owner-drawn painting, and ResizeRedraw
@@ -543,7 +543,7 @@ namespace Janus.Windows.FilterEditor
 
         internal void OnChildControlResized(object sender, EventArgs e)
         {
-            JNSF fc = sender as JNSF;
+            ConditionPanel fc = sender as ConditionPanel;
             if (fc != null)
             {
                 // The child's minimum size is mapped from its own coordinates into this panel's,
@@ -704,7 +704,7 @@ namespace Janus.Windows.FilterEditor
         internal void UpdateCriteria()
         {
             if (conditionContainers != null)
-                foreach (JNSF fc in conditionContainers.Values)
+                foreach (ConditionPanel fc in conditionContainers.Values)
                 {
                     fc.UpdateCriteria();
                 }
@@ -724,7 +724,7 @@ namespace Janus.Windows.FilterEditor
         {
             if (conditionContainers != null)
             {
-                foreach (JNSF fc in conditionContainers.Values)
+                foreach (ConditionPanel fc in conditionContainers.Values)
                 {
                     fc.DisposeCriteriaMenu();
                 }
@@ -1009,7 +1009,7 @@ namespace Janus.Windows.FilterEditor
             b.ShowFocusRectangle = false;
             tl.Controls.Add(b, 0, 0);
             // Width 0 is passed because docking sets the child's width once it is added.
-            JNSF fc = new JNSF(this, condition, 0);
+            ConditionPanel fc = new ConditionPanel(this, condition, 0);
             this.conditionContainers.Add(condition, fc);
             fc.Margin = new Padding(3, 0, 3, 0);
             fc.Dock = DockStyle.Top;
@@ -1173,9 +1173,9 @@ namespace Janus.Windows.FilterEditor
                 for (int i = 1; i < RowCount; i++)
                 {
                     // The cast assumes every row after row 0 holds a wrapper panel whose column 1
-                    // is a JNSF.
+                    // is a ConditionPanel.
                     TableLayoutPanel tl = (TableLayoutPanel)this.GetControlFromPosition(0, i);
-                    JNSF fc = (JNSF)tl.GetControlFromPosition(1, 0);
+                    ConditionPanel fc = (ConditionPanel)tl.GetControlFromPosition(1, 0);
                     string s = JNSA.ToLogicalOperatorString(fc.FilterCondition.LogicalOperator, fc.FilterCondition.Negation, this.builtInTextList);
                     int w = TextRenderer.MeasureText(s, this.Font).Width + 45;
                     tl.ColumnStyles[0].Width = w;
@@ -1250,7 +1250,7 @@ namespace Janus.Windows.FilterEditor
             int h = RowHeight;
             if (conditionContainers != null)
             {
-                foreach (JNSF child in conditionContainers.Values)
+                foreach (ConditionPanel child in conditionContainers.Values)
                 {
                     h += child.TotalChildHeight() + 3;
                 }
@@ -1284,7 +1284,7 @@ namespace Janus.Windows.FilterEditor
             int minHeight = TotalChildHeight();
             if (conditionContainers != null)
             {
-                foreach (JNSF fc in conditionContainers.Values)
+                foreach (ConditionPanel fc in conditionContainers.Values)
                 {
                     // A child's right edge is mapped into this panel's coordinates, and 6 pixels
                     // are added for its margins; the widest child wins.
