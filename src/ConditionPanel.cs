@@ -478,13 +478,13 @@ namespace Janus.Windows.FilterEditor
             }
         }
 
-	    JNSC compareToControl1 = null;
+	    CompareToControl compareToControl1 = null;
 
         /// <summary>
         /// Replacing the editor unhooks and disposes the old one. Column 3 is widened to 150 when
         /// an editor is present and collapsed to 0 when there is none.
         /// </summary>
-        public JNSC CompareToControl1
+        public CompareToControl CompareToControl1
         {
             get { return this.compareToControl1; }
             set
@@ -512,8 +512,8 @@ namespace Janus.Windows.FilterEditor
             }
         }
 
-	    JNSC compareToControl2 = null;
-        public JNSC CompareToControl2
+	    CompareToControl compareToControl2 = null;
+        public CompareToControl CompareToControl2
         {
             get { return this.compareToControl2; }
             set
@@ -925,15 +925,15 @@ namespace Janus.Windows.FilterEditor
                 case ConditionOperator.Contains:
                 case ConditionOperator.NotContains:
                     if (CompareToControl1 == null)
-                        this.CompareToControl1 = new JNSC(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value1);
+                        this.CompareToControl1 = new CompareToControl(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value1);
                     CompareToControl2 = null;
                     break;
                 case ConditionOperator.Between:
                 case ConditionOperator.NotBetween:
                     if (CompareToControl1 == null)
-                        this.CompareToControl1 = new JNSC(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value1);
+                        this.CompareToControl1 = new CompareToControl(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value1);
                     if (CompareToControl2 == null)
-                        this.CompareToControl2 = new JNSC(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value2);
+                        this.CompareToControl2 = new CompareToControl(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value2);
                     break;
                 case ConditionOperator.Equal:
                 case ConditionOperator.NotEqual:
@@ -942,13 +942,13 @@ namespace Janus.Windows.FilterEditor
                 case ConditionOperator.GreaterThan:
                 case ConditionOperator.GreaterThanOrEqualTo:
                     if (CompareToControl1 == null)
-                        this.CompareToControl1 = new JNSC(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value1);
+                        this.CompareToControl1 = new CompareToControl(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value1);
                     CompareToControl2 = null;
                     break;
                 case ConditionOperator.In:
                 case ConditionOperator.NotIn:
                     if (CompareToControl1 == null)
-                        this.CompareToControl1 = new JNSC(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value1);
+                        this.CompareToControl1 = new CompareToControl(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value1);
                     CompareToControl2 = null;
                     break;
                 case ConditionOperator.IsEmpty:
@@ -1129,13 +1129,13 @@ namespace Janus.Windows.FilterEditor
                 case ConditionOperator.EndsWith:
                 case ConditionOperator.Contains:
                 case ConditionOperator.NotContains:
-                    this.CompareToControl1 = new JNSC(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value1);
+                    this.CompareToControl1 = new CompareToControl(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value1);
                     CompareToControl2 = null;
                     break;
                 case ConditionOperator.Between:
                 case ConditionOperator.NotBetween:
-                    this.CompareToControl1 = new JNSC(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value1);
-                    CompareToControl2 = new JNSC(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value2);
+                    this.CompareToControl1 = new CompareToControl(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value1);
+                    CompareToControl2 = new CompareToControl(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value2);
                     break;
                 case ConditionOperator.Equal:
                 case ConditionOperator.NotEqual:
@@ -1143,12 +1143,12 @@ namespace Janus.Windows.FilterEditor
                 case ConditionOperator.LessThanOrEqualTo:
                 case ConditionOperator.GreaterThan:
                 case ConditionOperator.GreaterThanOrEqualTo:
-                    this.CompareToControl1 = new JNSC(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value1);
+                    this.CompareToControl1 = new CompareToControl(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value1);
                     CompareToControl2 = null;
                     break;
                 case ConditionOperator.In:
                 case ConditionOperator.NotIn:
-                    this.CompareToControl1 = new JNSC(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value1);
+                    this.CompareToControl1 = new CompareToControl(this.owner.FilterEditor, this.condition, tc, EditFilterValue.Value1);
                     CompareToControl2 = null;
                     break;
                 case ConditionOperator.IsEmpty:

@@ -96,7 +96,7 @@ namespace FilterEditorTests
             Pump();
         }
 
-        static TextBox Box(JNSC valueEditor)
+        static TextBox Box(CompareToControl valueEditor)
         {
             return valueEditor.Controls.OfType<TextBox>().Single();
         }
@@ -206,7 +206,7 @@ namespace FilterEditorTests
         {
             NewFilter("Name");
             Pick(ComparisonButton(Root), T(BuiltInText.In));
-            JNSC listEditor = Root.CompareToControl1;
+            CompareToControl listEditor = Root.CompareToControl1;
             Box(listEditor).Text = "a, b";
             Assert.Equal(new object[] { "a", "b" }, (object[])Condition.Value1);
             Pick(ComparisonButton(Root), T(BuiltInText.Equal));

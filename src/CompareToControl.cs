@@ -16,7 +16,7 @@ namespace Janus.Windows.FilterEditor
     /// Every change is written to the condition before ValueChanged is raised.
     /// </summary>
     [ToolboxItem(false)]
-    internal class JNSC : Control
+    internal class CompareToControl : Control
     {
         private FilterEditor editor;
         private IJanusCondition condition;
@@ -30,7 +30,7 @@ namespace Janus.Windows.FilterEditor
 
         public event EventHandler ValueChanged;
 
-        internal JNSC(FilterEditor editor, IJanusCondition condition, TypeCode type, EditFilterValue which)
+        internal CompareToControl(FilterEditor editor, IJanusCondition condition, TypeCode type, EditFilterValue which)
         {
             this.editor = editor;
             this.condition = condition;
