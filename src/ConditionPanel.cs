@@ -236,7 +236,7 @@ namespace Janus.Windows.FilterEditor
             this.btnEmptyCondition.ShowFocusRectangle = false;
             this.btnEmptyCondition.Margin = new Padding(7, 5, 3, 3);
             this.btnEmptyCondition.TextHorizontalAlignment = TextAlignment.Near;
-            this.btnEmptyCondition.Image = JNSA.ToSmallImage(JNSG.AddConditionImage);
+            this.btnEmptyCondition.Image = DisplayHelper.ToSmallImage(ConditionImages.AddConditionImage);
             this.btnEmptyCondition.Text = builtInTextList[BuiltInText.EmptyConditionText];
             this.btnEmptyCondition.Click += new EventHandler(btnAdd_Click);
             // The button is 32 pixels wider than its measured text, which leaves room for the
@@ -272,7 +272,7 @@ namespace Janus.Windows.FilterEditor
             this.btnAdd.Anchor = AnchorStyles.Left | AnchorStyles.Right;
             this.btnAdd.Margin = new Padding(3, 5, 3, 3);
             this.btnAdd.Width = 32;
-            this.btnAdd.Image = JNSA.ToSmallImage(JNSG.AddConditionImage);
+            this.btnAdd.Image = DisplayHelper.ToSmallImage(ConditionImages.AddConditionImage);
             this.btnAdd.ToolTipText = builtInTextList[BuiltInText.AddConditionTooltip];
             this.btnAdd.Click += new EventHandler(btnAdd_Click);
             this.btnRemove = new UIButton();
@@ -282,7 +282,7 @@ namespace Janus.Windows.FilterEditor
             this.btnRemove.Anchor = AnchorStyles.Left | AnchorStyles.Right;
             this.btnRemove.Margin = new Padding(3, 5, 3, 3);
             this.btnRemove.Width = 32;
-            this.btnRemove.Image = JNSA.ToSmallImage(JNSG.RemoveConditionImage);
+            this.btnRemove.Image = DisplayHelper.ToSmallImage(ConditionImages.RemoveConditionImage);
             this.btnRemove.ToolTipText = builtInTextList[BuiltInText.RemoveConditionTooltip];
             this.btnRemove.Click += new EventHandler(btnRemove_Click);
 
@@ -803,42 +803,42 @@ namespace Janus.Windows.FilterEditor
             if ((aop & AvailableLogicalOperators.And) != 0)
             {
                 uicommand = new UICommand("cmdLogicalOperatorAnd",
-                    JNSA.ToLogicalOperatorString(LogicalOperator.And, false, this.builtInTextList));
+                    DisplayHelper.ToLogicalOperatorString(LogicalOperator.And, false, this.builtInTextList));
                 uicommand.Tag = LogicalOperator.And;
                 this.fieldMenu.Commands.Add(uicommand);
             }
             if ((aop & AvailableLogicalOperators.AndNot) != 0)
             {
                 uicommand = new UICommand("cmdLogicalOperatorAndNot",
-                    JNSA.ToLogicalOperatorString(LogicalOperator.And, true, this.builtInTextList));
+                    DisplayHelper.ToLogicalOperatorString(LogicalOperator.And, true, this.builtInTextList));
                 uicommand.Tag = LogicalOperator.And;
                 this.fieldMenu.Commands.Add(uicommand);
             }
             if ((aop & AvailableLogicalOperators.Or) != 0)
             {
                 uicommand = new UICommand("cmdLogicalOperatorOr",
-                    JNSA.ToLogicalOperatorString(LogicalOperator.Or, false, this.builtInTextList));
+                    DisplayHelper.ToLogicalOperatorString(LogicalOperator.Or, false, this.builtInTextList));
                 uicommand.Tag = LogicalOperator.Or;
                 this.fieldMenu.Commands.Add(uicommand);
             }
             if ((aop & AvailableLogicalOperators.OrNot) != 0)
             {
                 uicommand = new UICommand("cmdLogicalOperatorOrNot",
-                    JNSA.ToLogicalOperatorString(LogicalOperator.Or, true, this.builtInTextList));
+                    DisplayHelper.ToLogicalOperatorString(LogicalOperator.Or, true, this.builtInTextList));
                 uicommand.Tag = LogicalOperator.Or;
                 this.fieldMenu.Commands.Add(uicommand);
             }
             if ((aop & AvailableLogicalOperators.Xor) != 0)
             {
                 uicommand = new UICommand("cmdLogicalOperatorXor",
-                    JNSA.ToLogicalOperatorString(LogicalOperator.Xor, false, this.builtInTextList));
+                    DisplayHelper.ToLogicalOperatorString(LogicalOperator.Xor, false, this.builtInTextList));
                 uicommand.Tag = LogicalOperator.Xor;
                 this.fieldMenu.Commands.Add(uicommand);
             }
             if ((aop & AvailableLogicalOperators.XorNot) != 0)
             {
                 uicommand = new UICommand("cmdLogicalOperatorXorNot",
-                    JNSA.ToLogicalOperatorString(LogicalOperator.Xor, true, this.builtInTextList));
+                    DisplayHelper.ToLogicalOperatorString(LogicalOperator.Xor, true, this.builtInTextList));
                 uicommand.Tag = LogicalOperator.Xor;
                 this.fieldMenu.Commands.Add(uicommand);
             }
@@ -894,7 +894,7 @@ namespace Janus.Windows.FilterEditor
             {
                 // Every command uses the current operator's name as its key, so keys repeat; the
                 // chosen operator is read from Tag.
-                UICommand uic = new UICommand(conditionOperator.ToString(), JNSA.ToConditionOperatorString(cc, this.builtInTextList));
+                UICommand uic = new UICommand(conditionOperator.ToString(), DisplayHelper.ToConditionOperatorString(cc, this.builtInTextList));
                 uic.Tag = cc;
                 this.comparisonMenu.Commands.Add(uic);
             }
@@ -989,7 +989,7 @@ namespace Janus.Windows.FilterEditor
             tl.MouseUp += FC_MouseUp;
             // The operator column is 45 pixels wider than its text to leave room for the indent,
             // the drop-down arrow and the padding.
-            int we = TextRenderer.MeasureText(JNSA.ToLogicalOperatorString(condition.LogicalOperator,
+            int we = TextRenderer.MeasureText(DisplayHelper.ToLogicalOperatorString(condition.LogicalOperator,
                 condition.Negation, this.builtInTextList), this.Font).Width + 45;
             tl.ColumnCount = 2;
             tl.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, we));
@@ -998,7 +998,7 @@ namespace Janus.Windows.FilterEditor
             this.SetColumnSpan(tl, ColumnCount);
             UIButton b = new UIButton();
             b.VisualStyleManager = this.owner.VisualStyleManager;
-            b.Text = JNSA.ToLogicalOperatorString(condition.LogicalOperator, condition.Negation, this.builtInTextList);
+            b.Text = DisplayHelper.ToLogicalOperatorString(condition.LogicalOperator, condition.Negation, this.builtInTextList);
             b.TextHorizontalAlignment = TextAlignment.Near;
             b.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             b.ButtonStyle = ButtonStyle.DropDown;
@@ -1176,7 +1176,7 @@ namespace Janus.Windows.FilterEditor
                     // is a ConditionPanel.
                     TableLayoutPanel tl = (TableLayoutPanel)this.GetControlFromPosition(0, i);
                     ConditionPanel fc = (ConditionPanel)tl.GetControlFromPosition(1, 0);
-                    string s = JNSA.ToLogicalOperatorString(fc.FilterCondition.LogicalOperator, fc.FilterCondition.Negation, this.builtInTextList);
+                    string s = DisplayHelper.ToLogicalOperatorString(fc.FilterCondition.LogicalOperator, fc.FilterCondition.Negation, this.builtInTextList);
                     int w = TextRenderer.MeasureText(s, this.Font).Width + 45;
                     tl.ColumnStyles[0].Width = w;
                     UIButton lo = (UIButton)tl.GetControlFromPosition(0, 0);                    
@@ -1219,7 +1219,7 @@ namespace Janus.Windows.FilterEditor
             // the same rule applies to the comparison column.
             w = sz.Width + 32;
             ColumnStyles[1].Width = w;
-            string c = JNSA.ToConditionOperatorString(conditionOperator, this.builtInTextList);
+            string c = DisplayHelper.ToConditionOperatorString(conditionOperator, this.builtInTextList);
             w = TextRenderer.MeasureText(c, this.Font).Width + 32 ;
             ColumnStyles[2].Width = w;
             btnCriteria.Text = c;

@@ -4,7 +4,7 @@ using Janus.Data;
 
 namespace Janus.Windows.FilterEditor
 {
-    internal static class JNSA
+    internal static class DisplayHelper
     {
         /// <summary>
         /// Returns a 16 x 16 copy of the image, scaled to fit.

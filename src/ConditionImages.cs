@@ -6,7 +6,7 @@ namespace Janus.Windows.FilterEditor
     /// The images of the add and remove buttons. The art is missing, so both are blank
     /// placeholders.
     /// </summary>
-    internal static class JNSG
+    internal static class ConditionImages
     {
         internal static readonly Image AddConditionImage = new Bitmap(16, 16);
         internal static readonly Image RemoveConditionImage = new Bitmap(16, 16);
