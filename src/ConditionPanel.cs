@@ -27,7 +27,7 @@ namespace Janus.Windows.FilterEditor
         private UIButton btnEmptyCondition;
         private Hashtable conditionContainers;
         private BuiltInTextList builtInTextList;
-        private UIContextMenu fieldMenu;
+        private UIContextMenu operatorMenu;
         private UIContextMenu comparisonMenu;
         private UIContextMenu buttonMenu;
 
@@ -162,9 +162,9 @@ namespace Janus.Windows.FilterEditor
         {
             get
             {
-                if (this.fieldMenu == null)
-                    SetFieldMenu();
-                return this.fieldMenu;
+                if (this.operatorMenu == null)
+                    SetOperatorMenu();
+                return this.operatorMenu;
             }
         }
 
@@ -712,42 +712,42 @@ namespace Janus.Windows.FilterEditor
             UpdateSize();
         }
 
-        internal void Refresh2()
+        internal void RefreshMenus()
         {
             SetButtonMenu();
-            SetFieldMenu();
+            SetOperatorMenu();
             SetComparisonMenu();
             UpdateCriteria();
         }
 
-        internal void DisposeCriteriaMenu()
+        internal void DisposeOperatorMenu()
         {
             if (conditionContainers != null)
             {
                 foreach (ConditionPanel fc in conditionContainers.Values)
                 {
-                    fc.DisposeCriteriaMenu();
+                    fc.DisposeOperatorMenu();
                 }
             }
-            if (this.fieldMenu != null)
+            if (this.operatorMenu != null)
             {
-                this.fieldMenu.CommandClick -= OperatorMenu_CommandClick;
-                this.fieldMenu.Dispose();
+                this.operatorMenu.CommandClick -= OperatorMenu_CommandClick;
+                this.operatorMenu.Dispose();
             }
         }
 
-        private void SetFieldMenu()
+        private void SetOperatorMenu()
         {
-            if (this.fieldMenu != null)
+            if (this.operatorMenu != null)
             {
-                this.fieldMenu.CommandClick -= OperatorMenu_CommandClick;
-                this.fieldMenu.Dispose();
+                this.operatorMenu.CommandClick -= OperatorMenu_CommandClick;
+                this.operatorMenu.Dispose();
             }
-            this.fieldMenu = new UIContextMenu();
-            this.fieldMenu.CommandManager = this.owner.FilterEditor.CommandManager;
-            this.SetLogicalOperator();
-            this.fieldMenu.CommandClick += new CommandEventHandler(OperatorMenu_CommandClick);
-            // This assigns comparisonMenu, not fieldMenu, to the comparison button; it is null
+            this.operatorMenu = new UIContextMenu();
+            this.operatorMenu.CommandManager = this.owner.FilterEditor.CommandManager;
+            this.SetLogicalOperatorCommands();
+            this.operatorMenu.CommandClick += new CommandEventHandler(OperatorMenu_CommandClick);
+            // This assigns comparisonMenu, not operatorMenu, to the comparison button; it is null
             // until SetComparisonMenu has run.
             this.btnCriteria.DropDownContextMenu = this.comparisonMenu;
         }
@@ -775,7 +775,7 @@ namespace Janus.Windows.FilterEditor
             }
             this.comparisonMenu = new UIContextMenu();
             this.comparisonMenu.CommandManager = this.owner.FilterEditor.CommandManager;
-            this.ComparisonCommands();
+            this.SetComparisonCommands();
             this.comparisonMenu.CommandClick += new CommandEventHandler(CriteriaMenu_CommandClick);
             this.btnCriteria.DropDownContextMenu = this.comparisonMenu;
         }
@@ -794,7 +794,7 @@ namespace Janus.Windows.FilterEditor
             }
         }
 
-        private void SetLogicalOperator()
+        private void SetLogicalOperatorCommands()
         {
             // Each allowed operator becomes one menu entry, in a fixed order; a flag that is not
             // set leaves its entry out.
@@ -805,46 +805,46 @@ namespace Janus.Windows.FilterEditor
                 uicommand = new UICommand("cmdLogicalOperatorAnd",
                     DisplayHelper.ToLogicalOperatorString(LogicalOperator.And, false, this.builtInTextList));
                 uicommand.Tag = LogicalOperator.And;
-                this.fieldMenu.Commands.Add(uicommand);
+                this.operatorMenu.Commands.Add(uicommand);
             }
             if ((aop & AvailableLogicalOperators.AndNot) != 0)
             {
                 uicommand = new UICommand("cmdLogicalOperatorAndNot",
                     DisplayHelper.ToLogicalOperatorString(LogicalOperator.And, true, this.builtInTextList));
                 uicommand.Tag = LogicalOperator.And;
-                this.fieldMenu.Commands.Add(uicommand);
+                this.operatorMenu.Commands.Add(uicommand);
             }
             if ((aop & AvailableLogicalOperators.Or) != 0)
             {
                 uicommand = new UICommand("cmdLogicalOperatorOr",
                     DisplayHelper.ToLogicalOperatorString(LogicalOperator.Or, false, this.builtInTextList));
                 uicommand.Tag = LogicalOperator.Or;
-                this.fieldMenu.Commands.Add(uicommand);
+                this.operatorMenu.Commands.Add(uicommand);
             }
             if ((aop & AvailableLogicalOperators.OrNot) != 0)
             {
                 uicommand = new UICommand("cmdLogicalOperatorOrNot",
                     DisplayHelper.ToLogicalOperatorString(LogicalOperator.Or, true, this.builtInTextList));
                 uicommand.Tag = LogicalOperator.Or;
-                this.fieldMenu.Commands.Add(uicommand);
+                this.operatorMenu.Commands.Add(uicommand);
             }
             if ((aop & AvailableLogicalOperators.Xor) != 0)
             {
                 uicommand = new UICommand("cmdLogicalOperatorXor",
                     DisplayHelper.ToLogicalOperatorString(LogicalOperator.Xor, false, this.builtInTextList));
                 uicommand.Tag = LogicalOperator.Xor;
-                this.fieldMenu.Commands.Add(uicommand);
+                this.operatorMenu.Commands.Add(uicommand);
             }
             if ((aop & AvailableLogicalOperators.XorNot) != 0)
             {
                 uicommand = new UICommand("cmdLogicalOperatorXorNot",
                     DisplayHelper.ToLogicalOperatorString(LogicalOperator.Xor, true, this.builtInTextList));
                 uicommand.Tag = LogicalOperator.Xor;
-                this.fieldMenu.Commands.Add(uicommand);
+                this.operatorMenu.Commands.Add(uicommand);
             }
         }
 
-        private void ComparisonCommands()
+        private void SetComparisonCommands()
         {
             ArrayList opList = new ArrayList();
             TypeCode tc = TypeCode.Object;
@@ -1181,7 +1181,8 @@ namespace Janus.Windows.FilterEditor
                     tl.ColumnStyles[0].Width = w;
                     UIButton lo = (UIButton)tl.GetControlFromPosition(0, 0);                    
                     lo.Text = s;
-                    // Refresh2 replaces the operator menu, so each button is pointed at the current one.
+                    // RefreshMenus replaces the operator menu, so each button is pointed at the
+                    // current one.
                     lo.DropDownContextMenu = this.OperatorMenu;
                     this.RowStyles[i].Height = fc.Height + 3;
                     lo.Height = RowHeight - 9;

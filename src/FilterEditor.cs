@@ -101,7 +101,7 @@ namespace Janus.Windows.FilterEditor
                 if (this.rootPanel != null)
                 {
                     this.rootPanel.MinimumSizeChanged -= new EventHandler(this.RootPanel_MinimumSizeChanged);
-                    this.rootPanel.DisposeCriteriaMenu();
+                    this.rootPanel.DisposeOperatorMenu();
                     this.rootPanel.Dispose();
                 }
                 this.rootPanel = new ConditionPanel(this, value, this.ClientSize.Width);
@@ -150,7 +150,7 @@ namespace Janus.Windows.FilterEditor
         public override void Refresh()
         {
             if (this.rootPanel.FilterCondition != null)
-                this.rootPanel.Refresh2();
+                this.rootPanel.RefreshMenus();
             base.Refresh();
         }
 
