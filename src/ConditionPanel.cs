@@ -90,7 +90,7 @@ namespace Janus.Windows.FilterEditor
                     this.RowStyles.Remove(RowStyles[i]);
 
                     // Each row below the removed one moves up by one so rows stay contiguous from
-                    // zero; ReCalculate and DrawBottomHandle index rows 1..RowCount-1 and assume
+                    // zero; ReCalculate and DrawConnectorLines index rows 1..RowCount-1 and assume
                     // every one holds a wrapper panel.
                     for (int j = i + 1; j < n; j++)
                     {
@@ -319,8 +319,8 @@ namespace Janus.Windows.FilterEditor
             }
             // The frame is painted first so the connector lines and the placeholder text land on
             // top of it.
-            this.DrawAddConditionHandle(e.Graphics);
-            this.DrawBottomHandle(e.Graphics);
+            this.DrawConditionFrame(e.Graphics);
+            this.DrawConnectorLines(e.Graphics);
             if(FilterCondition == null)
                 this.DrawEmptyConditionControl(e.Graphics);
         }
@@ -359,7 +359,7 @@ namespace Janus.Windows.FilterEditor
                     // The comparison menu is rebuilt because the offered operators depend on the
                     // field's type.
                     SetComparisonMenu();
-                    SetComparer();
+                    RecreateCompareControls();
                     UpdateSize();
                     UpdateDisplay();
                 }
@@ -429,7 +429,7 @@ namespace Janus.Windows.FilterEditor
                     {
                         conditionOperator = condition.ConditionOperator;
                         field = condition.Field;
-                        SetComparer();
+                        RecreateCompareControls();
                         CreateChildControls();
                         UpdateSize();
                     }
@@ -582,12 +582,12 @@ namespace Janus.Windows.FilterEditor
         /// Mouse events from the wrapper panels are forwarded, so a right click beside a
         /// sub-condition still opens this panel's menu.
         /// </summary>
-        void FC_MouseDown(object sender, MouseEventArgs e)
+        void Wrapper_MouseDown(object sender, MouseEventArgs e)
         {
             this.OnMouseDown(e);
         }
 
-        void FC_MouseUp(object sender, MouseEventArgs e)
+        void Wrapper_MouseUp(object sender, MouseEventArgs e)
         {
             this.OnMouseUp(e);
         }
@@ -901,9 +901,9 @@ namespace Janus.Windows.FilterEditor
         }
 
         /// <summary>
-        /// Unlike SetComparer, existing editors are kept where they are still needed, so entered
-        /// values survive a change of operator within the same family. Operators not listed under a
-        /// case leave the editors as they are.
+        /// Unlike RecreateCompareControls, existing editors are kept where they are still needed, so
+        /// entered values survive a change of operator within the same family. Operators not listed
+        /// under a case leave the editors as they are.
         /// </summary>
         private void CreateCompareControl()
         {
@@ -985,8 +985,8 @@ namespace Janus.Windows.FilterEditor
             TransparentTableLayoutPanel tl = new TransparentTableLayoutPanel();
             tl.Margin = new Padding(0);
             tl.Dock = DockStyle.Fill;
-            tl.MouseDown += FC_MouseDown;
-            tl.MouseUp += FC_MouseUp;
+            tl.MouseDown += Wrapper_MouseDown;
+            tl.MouseUp += Wrapper_MouseUp;
             // The operator column is 45 pixels wider than its text to leave room for the indent,
             // the drop-down arrow and the padding.
             int we = TextRenderer.MeasureText(DisplayHelper.ToLogicalOperatorString(condition.LogicalOperator,
@@ -1053,7 +1053,7 @@ namespace Janus.Windows.FilterEditor
         /// 12-pixel stub into every row. With a 17-pixel row, the first stub sits at the first
         /// row's height plus 8 + 3.
         /// </summary>
-        private void DrawBottomHandle(Graphics g)
+        private void DrawConnectorLines(Graphics g)
         {
             if (this.condition != null && condition.Conditions.Count > 0)
             {
@@ -1073,7 +1073,7 @@ namespace Janus.Windows.FilterEditor
             }
         }
 
-        private void DrawAddConditionHandle(Graphics g)
+        private void DrawConditionFrame(Graphics g)
         {
             int cr = 5;
             int A = this.ClientRectangle.Left;
@@ -1110,7 +1110,7 @@ namespace Janus.Windows.FilterEditor
         /// Always builds new editors for the operator, disposing the old ones through the property
         /// setters; any other operator leaves the editors unchanged.
         /// </summary>
-        private void SetComparer()
+        private void RecreateCompareControls()
         {
             if (this.Field == null)
             {
