@@ -77,9 +77,7 @@ namespace Janus.Windows.FilterEditor
                 if (i != -1)
                 {
                     this.SuspendLayout();
-                    TableLayoutPanel panelToDelete = (TableLayoutPanel) this.GetControlFromPosition(0, i);
-
-                    panelToDelete.Dispose();
+                    this.GetControlFromPosition(0, i).Dispose();
 
                     // n holds the row count before the decrement, so the loop below still visits
                     // the last row.
@@ -194,7 +192,6 @@ namespace Janus.Windows.FilterEditor
         /// built, followed by one nested panel per sub-condition.
         /// </summary>
         internal ConditionPanel(IJanusConditionPanel owner, IJanusCondition condition, int width)
-            :base()
         {
         	// These styles give double-buffered, fully owner-drawn painting, and ResizeRedraw
         	// repaints the rounded frame whenever the size changes.
@@ -670,7 +667,7 @@ namespace Janus.Windows.FilterEditor
         {
             if (owner.FilterCondition != FilterCondition)
                 owner.FilterCondition.RemoveCondition(FilterCondition);
-            ((IJanusConditionPanel)this.owner).OnChildConditionRemoved(this);
+            this.owner.OnChildConditionRemoved(this);
         }
 
         void AddCondition()
@@ -1026,8 +1023,7 @@ namespace Janus.Windows.FilterEditor
             // needed.
             if (e.Button == MouseButtons.Right)
             {
-                UIContextMenu buttonMenu = this.ButtonMenu;
-                buttonMenu.Show(this);
+                this.ButtonMenu.Show(this);
             }
         }
 
@@ -1202,7 +1198,7 @@ namespace Janus.Windows.FilterEditor
             btnCriteria.Height = RowHeight - 9;
             btnAdd.Height = RowHeight - 9;
             
-            string s = "";
+            string s;
             if (Field != null)
             {
                 // An empty display name falls back to the field key.
@@ -1214,11 +1210,9 @@ namespace Janus.Windows.FilterEditor
             else
                 s = this.builtInTextList[BuiltInText.ChooseFieldText];
             btnField.Text = s;
-            int w;
-            Size sz = TextRenderer.MeasureText(s, this.Font);
             // The button is 32 pixels wider than its text to leave room for the drop-down arrow;
             // the same rule applies to the comparison column.
-            w = sz.Width + 32;
+            int w = TextRenderer.MeasureText(s, this.Font).Width + 32;
             ColumnStyles[1].Width = w;
             string c = DisplayHelper.ToConditionOperatorString(conditionOperator, this.builtInTextList);
             w = TextRenderer.MeasureText(c, this.Font).Width + 32 ;
