@@ -986,25 +986,25 @@ namespace Janus.Windows.FilterEditor
             tl.MouseUp += Wrapper_MouseUp;
             // The operator column is 45 pixels wider than its text to leave room for the indent,
             // the drop-down arrow and the padding.
-            int we = TextRenderer.MeasureText(DisplayHelper.ToLogicalOperatorString(condition.LogicalOperator,
+            int operatorWidth = TextRenderer.MeasureText(DisplayHelper.ToLogicalOperatorString(condition.LogicalOperator,
                 condition.Negation, this.builtInTextList), this.Font).Width + 45;
             tl.ColumnCount = 2;
-            tl.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, we));
+            tl.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, operatorWidth));
             tl.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
             this.Controls.Add(tl, 0, RowCount - 1);
             this.SetColumnSpan(tl, ColumnCount);
-            UIButton b = new UIButton();
-            b.VisualStyleManager = this.owner.VisualStyleManager;
-            b.Text = DisplayHelper.ToLogicalOperatorString(condition.LogicalOperator, condition.Negation, this.builtInTextList);
-            b.TextHorizontalAlignment = TextAlignment.Near;
-            b.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-            b.ButtonStyle = ButtonStyle.DropDown;
-            b.Height = RowHeight - 9;
-            b.Margin = new Padding(20, 5, 0, 0);
-            b.DropDownContextMenu = this.OperatorMenu;
-            b.Tag = condition;
-            b.ShowFocusRectangle = false;
-            tl.Controls.Add(b, 0, 0);
+            UIButton operatorButton = new UIButton();
+            operatorButton.VisualStyleManager = this.owner.VisualStyleManager;
+            operatorButton.Text = DisplayHelper.ToLogicalOperatorString(condition.LogicalOperator, condition.Negation, this.builtInTextList);
+            operatorButton.TextHorizontalAlignment = TextAlignment.Near;
+            operatorButton.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+            operatorButton.ButtonStyle = ButtonStyle.DropDown;
+            operatorButton.Height = RowHeight - 9;
+            operatorButton.Margin = new Padding(20, 5, 0, 0);
+            operatorButton.DropDownContextMenu = this.OperatorMenu;
+            operatorButton.Tag = condition;
+            operatorButton.ShowFocusRectangle = false;
+            tl.Controls.Add(operatorButton, 0, 0);
             // Width 0 is passed because docking sets the child's width once it is added.
             ConditionPanel fc = new ConditionPanel(this, condition, 0);
             this.conditionContainers.Add(condition, fc);
@@ -1071,21 +1071,21 @@ namespace Janus.Windows.FilterEditor
 
         private void DrawConditionFrame(Graphics g)
         {
-            int cr = 5;
-            int A = this.ClientRectangle.Left;
-            int B = this.ClientRectangle.Right - 1;
-            int C = this.ClientRectangle.Top;
-            int D = this.ClientRectangle.Bottom - 1;
+            int radius = 5;
+            int left = this.ClientRectangle.Left;
+            int right = this.ClientRectangle.Right - 1;
+            int top = this.ClientRectangle.Top;
+            int bottom = this.ClientRectangle.Bottom - 1;
             // A rounded rectangle with a 5-pixel corner radius traced clockwise from the top edge.
             GraphicsPath gp = new GraphicsPath();
-            gp.AddLine(A + cr, C, B - cr, C);
-            gp.AddArc(B - (cr * 2), C, cr * 2, cr * 2, -90, 90);
-            gp.AddLine(B, C + cr, B, D - cr);
-            gp.AddArc(B - (cr * 2), D - (cr * 2), cr * 2, cr * 2, 0, 90);
-            gp.AddLine(B - cr, D, A + cr, D);
-            gp.AddArc(A, D - (cr * 2), cr * 2, cr * 2, 90, 90);
-            gp.AddLine(A, D - cr, A, C + cr);
-            gp.AddArc(A, C, cr * 2, cr * 2, 180, 90);
+            gp.AddLine(left + radius, top, right - radius, top);
+            gp.AddArc(right - (radius * 2), top, radius * 2, radius * 2, -90, 90);
+            gp.AddLine(right, top + radius, right, bottom - radius);
+            gp.AddArc(right - (radius * 2), bottom - (radius * 2), radius * 2, radius * 2, 0, 90);
+            gp.AddLine(right - radius, bottom, left + radius, bottom);
+            gp.AddArc(left, bottom - (radius * 2), radius * 2, radius * 2, 90, 90);
+            gp.AddLine(left, bottom - radius, left, top + radius);
+            gp.AddArc(left, top, radius * 2, radius * 2, 180, 90);
             gp.CloseFigure();
             Pen pe = new Pen(this.owner.FilterEditor.ConditionFrameBorderColor);
             Brush br = new SolidBrush(this.owner.FilterEditor.ConditionFrameBackColor);
@@ -1261,14 +1261,14 @@ namespace Janus.Windows.FilterEditor
             if (ColumnCount > 0)
             {
                 int lastColumn = ColumnCount - 1;
-                int br = 0;
+                int width = 0;
                 for (int i = 0; i < lastColumn; i++)
                 {
-                    br += (int)(ColumnStyles[i]).Width;
+                    width += (int)(ColumnStyles[i]).Width;
                 }
                 // Columns 1 to 6 are 100 wide at creation, so before UpdateSize runs this gives 3
                 // + 600 + 3 = 606.
-                return br + 3;
+                return width + 3;
             }
             return 0;
         }
